@@ -72,6 +72,7 @@ namespace PregCalc.Tests
         {
             string printed = Start(weeksAgo10, Pick(-1));
             Assert.Contains("message: Please don't set a date in the future.", printed);
+            Assert.Equal(weeksAgo10, Find<DatePicker>("datePicker").Value);
             Assert.Equal(FileTime(weeksAgo10), Saved);
         }
 
