@@ -22,7 +22,7 @@ namespace PregCalc
         {
             // Reads About.html from the app package and adds inline body styling for the current
             // theme.
-            StreamReader sr = new StreamReader(TitleContainer.OpenStream("About.html"));
+            using StreamReader sr = new StreamReader(TitleContainer.OpenStream("About.html"));
             string content = sr.ReadToEnd();
 
             string strStyle = "font-family: 'Segoe UI'; font-size: small";
@@ -30,12 +30,12 @@ namespace PregCalc
             bool bLightThemeSelected = (Visibility)Application.Current.Resources["PhoneLightThemeVisibility"] == System.Windows.Visibility.Visible;
             // The dark theme gets a black background and white text; the light theme keeps the
             // page's own colours.
-            content = content.Replace("<body", String.Format("<body style=\"{0}; {1} \" ", strStyle, bLightThemeSelected ? "" : "background=black; color=white;"));
+            content = content.Replace("<body", String.Format("<body style=\"{0}; {1} \" ", strStyle, bLightThemeSelected ? "" : "background: black; color: white;"));
 
             webBrowser1.NavigateToString(content);
 
-            // Subscribed on every Loaded, so coming back to this page more than once adds another
-            // handler.
+            // Taken off first, as Loaded runs each time the page is shown.
+            webBrowser1.ScriptNotify -= new EventHandler<NotifyEventArgs>(webBrowser1_ScriptNotify);
             webBrowser1.ScriptNotify += new EventHandler<NotifyEventArgs>(webBrowser1_ScriptNotify);
         }
 

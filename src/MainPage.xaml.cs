@@ -34,6 +34,10 @@ namespace PregCalc
 
         private void PhoneApplicationPage_Loaded(object sender, RoutedEventArgs e)
         {
+            // Loaded runs each time the page is shown; the picker is set only once.
+            if (bReady)
+                return;
+
             if (IsolatedStorageSettings.ApplicationSettings.Contains("FirstMenstrDay"))
             {
                 // The setting holds a UTC file time written as a decimal string by SaveDate.
@@ -149,11 +153,11 @@ namespace PregCalc
                 return;
 
 
-            StreamReader sr = new StreamReader(TitleContainer.OpenStream("Pregnancy.html"));
+            using StreamReader sr = new StreamReader(TitleContainer.OpenStream("Pregnancy.html"));
             string content = sr.ReadToEnd();
             
             string strStyle = "font-family: 'Segoe UI Light'; font-size: small";
-            string strColor = "background=#FFC4CB;";
+            string strColor = "background: #FFC4CB;";
             // Injects inline style into the page's body tag; the third format argument has no
             // placeholder and is not used.
             content = content.Replace("<body", String.Format("<body style=\"{0}; {1} \" ", strStyle, strColor, "color=black; "));

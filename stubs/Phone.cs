@@ -30,11 +30,6 @@ namespace Microsoft.Phone.Controls
         public bool Navigate(Uri source)
         {
             string file = Path.Combine(AppContext.BaseDirectory, source.OriginalString.TrimStart('/'));
-            if (!File.Exists(file))
-            {
-                NavigationFailed?.Invoke(this, new NavigationFailedEventArgs());
-                return false;
-            }
             string pageClass = XElement.Load(file).Attribute(Application.XamlNamespace + "Class").Value;
             if (Content is PhoneApplicationPage page)
                 left.Push(page);
@@ -168,7 +163,12 @@ namespace Microsoft.Phone.Tasks
         public string To { get; set; }
         public string Subject { get; set; }
 
-        public void Show() => Console.WriteLine("mail to " + To + ", subject: " + Subject);
+        // The mail app returns to the page.
+        public void Show()
+        {
+            Console.WriteLine("mail to " + To + ", subject: " + Subject);
+            Phone.App.RootFrame.Show(Phone.Page);
+        }
     }
 
     public class WebBrowserTask

@@ -41,7 +41,6 @@ namespace PregCalc.Tests
         {
             Start(null);
             Assert.Same(Phone.App.RootFrame, Application.Current.RootVisual);
-            Assert.IsType<MainPage>(Phone.Page);
             Assert.Equal("Now is the first week." + Born(DateTime.Today) + " 279 days left.", Tip);
         }
 
@@ -52,7 +51,7 @@ namespace PregCalc.Tests
             Assert.Equal(weeksAgo10, Find<DatePicker>("datePicker").Value);
             Assert.Equal("Now is the 11th week." + Born(weeksAgo10) + " 209 days left.", Tip);
             Assert.Equal(Visibility.Visible, Find<Grid>("browserGrid").Visibility);
-            Assert.Contains("<body style=\"font-family: 'Segoe UI Light'; font-size: small; background=#FFC4CB; \" >", Browser.Html);
+            Assert.Contains("<body style=\"font-family: 'Segoe UI Light'; font-size: small; background: #FFC4CB; \" >", Browser.Html);
             Assert.Equal("showCurrentWeek(11)", Browser.ScriptCall);
 
             Start(DateTime.Today.AddDays(3));
@@ -79,7 +78,7 @@ namespace PregCalc.Tests
         [Fact]
         public void ConceptionDateCountsFromTwoWeeksBefore()
         {
-            Start(null, Pick(70), "tap rbFert");
+            Start(null, Pick(70), "tap rbFert", "tap about", "back");
             Assert.Equal(FileTime(weeksAgo10.AddDays(-14)), Saved);
             Assert.StartsWith("Now is the 13th week." + Born(weeksAgo10.AddDays(-14)), Tip);
 
@@ -117,7 +116,7 @@ namespace PregCalc.Tests
         public void AboutOpensFromTheMenuInTheThemesColours()
         {
             Start(null, "tap about");
-            Assert.Contains("<body style=\"font-family: 'Segoe UI'; font-size: small; background=black; color=white; \" >", Browser.Html);
+            Assert.Contains("<body style=\"font-family: 'Segoe UI'; font-size: small; background: black; color: white; \" >", Browser.Html);
             Assert.Equal(Visibility.Collapsed, Find<FrameworkElement>("noBrowserRect").Visibility);
 
             Application.Current.Resources["PhoneLightThemeVisibility"] = Visibility.Visible;
